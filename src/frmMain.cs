@@ -21,6 +21,7 @@ namespace NRAR.RestAPI.Server
     using System.Threading;
     using System.Windows.Forms;
     using WinSCP;
+    using TransferMode = WinSCP.TransferMode;
     using Newtonsoft.Json;
 
     public sealed partial class frmMain : Form
@@ -182,7 +183,7 @@ namespace NRAR.RestAPI.Server
 
         private void frmMain_Load(object sender, EventArgs e)
         {
-            logfilename = "D:\\winscp\\CDP\\LOGS\\" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+            logfilename = DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
 
             DateTime dt = new DateTime(2026, 11, 1);
             textStartTime.Text = DateTime.Now.ToString("dd-MMM-yyyy");
@@ -194,175 +195,180 @@ namespace NRAR.RestAPI.Server
             }
             else
             {
-                if (!Directory.Exists(@"C:\\D-Drive\\Down\\CDP\\OUT"))
-                {
-                    MessageBox.Show(@"Please Contact Fabrikam(Path Not Exist:-C:\\D-Drive\\Down\\CDP\\OUT)");
-                    Application.Exit();
-                }
-                else
-                {
-                    if (!Directory.Exists(@"C:\\D-Drive\\Down\\CDP\\CONVERTED"))
-                    {
-                        Directory.CreateDirectory(@"C:\\D-Drive\\Down\\CDP\\CONVERTED");
-                    }
-                }
-
-                if (!Directory.Exists(@"D:\\winscp\\CDP\\LOGS"))
-                {
-                    Directory.CreateDirectory(@"D:\\winscp\\CDP\\LOGS");
-                }
-
-                if (File.Exists(@"BackDate.data"))
-                {
-                    chkAccDate.Visible = true;
-                    checkBackDateSettlementExitsIs();
-                    chkAccDate.Checked = true;
-                    chkAccDate.Enabled = false;
-                    TrueFalse = true;
-                }
-                else
-                {
-                    chkAccDate.Visible = false;
-                    cmdBackPanelOff();
-                    TrueFalse = false;
-                }
-
-                if (File.Exists(@"D:/winscp/CDP/version.txt"))
-                {
-                    StreamReader sr = new StreamReader(@"D:/winscp/CDP/version.txt");
-                    colorValue = sr.ReadLine().ToString();
-                    sr.Close();
-                }
-                else
-                {
-                    AuthenticationResponse responseversion = DSAgent.CheckAuthentication("KOVAL", "<PASSWORD>", "https://servicereg.cdcpak.com:8444/DSAgent/", 100, 0);
-
-                    colorValue = responseversion.FIRM;
-                    StreamWriter swversion = File.CreateText(@"D:/winscp/CDP/version.txt");
-                    swversion.WriteLine(colorValue);
-                    swversion.Close();
-                }
-
-                if (!SqlExtension.GetBrokerStatus())
-                {
-                    Environment.Exit(0);
-                }
-                else
-                {
-                    Text = string.Format("Nric2Ncss Service *** ({0}) ***", myServiceName);
-                    Refresh();
-                }
-
-                // Creating Broker Config settings
-                DataSet ds = SqlExtension.StaticSelect("select * from Ncss_Agent WHERE ACTIVE=1");
-
-               foreach (DataRow dr in ds.Tables[0].Rows)
-               {
-                   if (dr["COLOR"].ToString().Equals("RED"))
-                   {
-                       Environment.Exit(0);
-                   }
-               }
-
-                myBourseCode = string.Empty;
-                myBroker = string.Empty;
-                myBankShortCode = string.Empty;
-                myDFlag = string.Empty;
-                myServiceUrl = string.Empty;
-                myPSX_ID = string.Empty;
-                brokerip = string.Empty;
-                mySecuritymarket = string.Empty;
-                brokershortcode = string.Empty;
-                brokerport = 0;
-                brokeruser = string.Empty;
-                brokerpass = string.Empty;
-                myTickerName = string.Empty;
-                DataSet ds_ = SqlExtension.StaticSelect("SELECT * FROM NCSS_AGENT_CONFIG_SETTINGS");
-                foreach (DataRow row in ds_.Tables[0].Rows)
-                {
-                    string PSX_ID = row["PSX_ID"].ToString();
-                    switch (PSX_ID)
-                    {
-                        case "193363112": //PSX_ID:1
-                            myBourseCode = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363028": //PSX_ID:2
-                            myBroker = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363039": //PSX_ID:3
-                            myBankShortCode = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363006": //PSX_ID:4
-                            myDFlag = row["CONDITION2"].ToString();
-                            break;
-                        case "193363000": //PSX_ID:5
-                            myServiceUrl = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363007": //PSX_ID:6
-                            myPSX_ID = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363009": //PSX_ID:7
-                            brokerip = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363010": //PSX_ID:8
-                            mySecuritymarket = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363011": //PSX_ID:9
-                            brokeruser = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193363023": //PSX_ID:10
-                            brokerpass = row["CONDITION2"].ToString();
-                            break;
-
-                        case "193362926": //PSX_ID:11
-                            brokershortcode = row["CONDITION2"].ToString();
-                            break;
-                            
-                        case "193362927": //PSX_ID:12
-                            brokerport = int.Parse(row["CONDITION2"].ToString());
-                            break;
-                                    
-                        case "193362957": //PSX_ID:13
-                            myTickerName = row["CONDITION2"].ToString();
-                            break;
-                    }
-                }
-
-                StreamWriter sWriter = System.IO.File.CreateText("D:/winscp/CDP/version.txt");
-                sWriter.WriteLine(myBourseCode + "," + myBroker + "," + colorValue + "," + myBankShortCode + "," + myDFlag + "," + myServiceUrl + "," + myPSX_ID + "," + brokerip + "," + mySecuritymarket + "," + brokershortcode + "," + brokerport + "," + brokeruser + "," + brokerpass + "," + myTickerName + ",");
-                sWriter.Close();
-
-                Thread thrListening = new Thread(this.cmdLogUIN);
-                thrListening.IsBackground = true;
-                thrListening.Start();
-
-                string Uri1 = "/Services/NRAR";
-                string psx = "5010";
-            
-                this.myWSHDSS = new ServiceHost(typeof(DSS), new Uri[] { new Uri(string.Format("http://{0}:{1}/", brokerip, psx)) });
-                this.myWSHDSS.AddServiceEndpoint(typeof(IDSS), new BasicHttpBinding(), string.Empty);
-                this.myWSHDSS.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
-                this.myWSH = new WebServiceHost(typeof(NRAR), new Uri[] { new Uri(String.Format("http://{0}:5010{1}/", brokerip, Uri1)) });
-                this.myWSH.Open();
-                this.myWSHDSS.Open();
-
-                txtConsole.AppendText("Service is started...!\r\n");
-                Thread thrresponse = new Thread(this.cmdResponse);
-                thrresponse.IsBackground = true;
-                thrresponse.Start();
-
-                Thread thrProcessing = new Thread(this.cmdProcess);
-                thrProcessing.IsBackground = true;
-                thrProcessing.Start();
+                cmdServiceStart();
             }
+        }
+
+        public void cmdServiceStart()
+        {
+            if (!Directory.Exists(@"C:\\D-Drive\\Down\\CDP\\OUT"))
+            {
+                MessageBox.Show(@"Please Contact Fabrikam(Path Not Exist:-C:\\D-Drive\\Down\\CDP\\OUT)");
+                Application.Exit();
+            }
+            else
+            {
+                if (!Directory.Exists(@"C:\\D-Drive\\Down\\CDP\\CONVERTED"))
+                {
+                    Directory.CreateDirectory(@"C:\\D-Drive\\Down\\CDP\\CONVERTED");
+                }
+            }
+
+            if (!Directory.Exists(@"D:\\winscp\\CDP\\LOGS"))
+            {
+                Directory.CreateDirectory(@"D:\\winscp\\CDP\\LOGS");
+            }
+
+            if (File.Exists(@"BackDate.data"))
+            {
+                chkAccDate.Visible = true;
+                checkBackDateSettlementExitsIs();
+                chkAccDate.Checked = true;
+                chkAccDate.Enabled = false;
+                TrueFalse = true;
+            }
+            else
+            {
+                chkAccDate.Visible = false;
+                cmdBackPanelOff();
+                TrueFalse = false;
+            }
+
+            if (File.Exists(@"D:/winscp/CDP/version.txt"))
+            {
+                StreamReader sr = new StreamReader(@"D:/winscp/CDP/version.txt");
+                colorValue = sr.ReadLine().ToString();
+                sr.Close();
+            }
+            else
+            {
+                AuthenticationResponse responseversion = DSAgent.CheckAuthentication("KOVAL", "<PASSWORD>", "https://servicereg.cdcpak.com:8444/DSAgent/", 100, 0);
+
+                colorValue = responseversion.FIRM;
+                StreamWriter swversion = File.CreateText(@"D:/winscp/CDP/version.txt");
+                swversion.WriteLine(colorValue);
+                swversion.Close();
+            }
+
+            if (!SqlExtension.GetBrokerStatus())
+            {
+                Environment.Exit(0);
+            }
+            else
+            {
+                Text = string.Format("Nric2Ncss Service *** ({0}) ***", myServiceName);
+                Refresh();
+            }
+
+            // Creating Broker Config settings
+            DataSet ds = SqlExtension.StaticSelect("select * from Ncss_Agent WHERE ACTIVE=1");
+
+           foreach (DataRow dr in ds.Tables[0].Rows)
+           {
+               if (dr["COLOR"].ToString().Equals("RED"))
+               {
+                   Environment.Exit(0);
+               }
+           }
+
+            myBourseCode = string.Empty;
+            myBroker = string.Empty;
+            myBankShortCode = string.Empty;
+            myDFlag = string.Empty;
+            myServiceUrl = string.Empty;
+            myPSX_ID = string.Empty;
+            brokerip = string.Empty;
+            mySecuritymarket = string.Empty;
+            brokershortcode = string.Empty;
+            brokerport = 0;
+            brokeruser = string.Empty;
+            brokerpass = string.Empty;
+            myTickerName = string.Empty;
+            DataSet ds_ = SqlExtension.StaticSelect("SELECT * FROM NCSS_AGENT_CONFIG_SETTINGS");
+            foreach (DataRow row in ds_.Tables[0].Rows)
+            {
+                string PSX_ID = row["PSX_ID"].ToString();
+                switch (PSX_ID)
+                {
+                    case "193363112": //PSX_ID:1
+                        myBourseCode = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363028": //PSX_ID:2
+                        myBroker = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363039": //PSX_ID:3
+                        myBankShortCode = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363006": //PSX_ID:4
+                        myDFlag = row["CONDITION2"].ToString();
+                        break;
+                    case "193363000": //PSX_ID:5
+                        myServiceUrl = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363007": //PSX_ID:6
+                        myPSX_ID = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363009": //PSX_ID:7
+                        brokerip = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363010": //PSX_ID:8
+                        mySecuritymarket = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363011": //PSX_ID:9
+                        brokeruser = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193363023": //PSX_ID:10
+                        brokerpass = row["CONDITION2"].ToString();
+                        break;
+
+                    case "193362926": //PSX_ID:11
+                        brokershortcode = row["CONDITION2"].ToString();
+                        break;
+                        
+                    case "193362927": //PSX_ID:12
+                        brokerport = int.Parse(row["CONDITION2"].ToString());
+                        break;
+                                
+                    case "193362957": //PSX_ID:13
+                        myTickerName = row["CONDITION2"].ToString();
+                        break;
+                }
+            }
+
+            StreamWriter sWriter = System.IO.File.CreateText("D:/winscp/CDP/version.txt");
+            sWriter.WriteLine(myBourseCode + "," + myBroker + "," + colorValue + "," + myBankShortCode + "," + myDFlag + "," + myServiceUrl + "," + myPSX_ID + "," + brokerip + "," + mySecuritymarket + "," + brokershortcode + "," + brokerport + "," + brokeruser + "," + brokerpass + "," + myTickerName + ",");
+            sWriter.Close();
+
+            Thread thrListening = new Thread(this.cmdLogUIN);
+            thrListening.IsBackground = true;
+            thrListening.Start();
+
+            string Uri1 = "/Services/NRAR";
+            string psx = "5010";
+        
+            this.myWSHDSS = new ServiceHost(typeof(DSS), new Uri[] { new Uri(string.Format("http://{0}:{1}/", brokerip, psx)) });
+            this.myWSHDSS.AddServiceEndpoint(typeof(IDSS), new BasicHttpBinding(), string.Empty);
+            this.myWSHDSS.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
+            this.myWSH = new WebServiceHost(typeof(NRAR), new Uri[] { new Uri(String.Format("http://{0}:5010{1}/", brokerip, Uri1)) });
+            this.myWSH.Open();
+            this.myWSHDSS.Open();
+
+            txtConsole.AppendText("Service is started...!\r\n");
+            Thread thrresponse = new Thread(this.cmdResponse);
+            thrresponse.IsBackground = true;
+            thrresponse.Start();
+
+            Thread thrProcessing = new Thread(this.cmdProcess);
+            thrProcessing.IsBackground = true;
+            thrProcessing.Start();
         }
 
         public void CopyFile(string LogOut)
@@ -562,7 +568,7 @@ namespace NRAR.RestAPI.Server
         {
             if (txtLogFileName.Text.ToString().Contains(".txt"))
             {
-                if (SqlExtension.StaticInsert("select count(*) from " + SqlName(txtLogFileName.Text) + " where ID=-1") > 0)
+                if (Convert.ToInt32(SqlExtension.StaticSelect("select count(*) from " + SqlName(txtLogFileName.Text) + " where ID=-1").Tables[0].Rows[0][0]) > 0)
                 {
                     myServiceUrl = txtLogFileName.Text;
                 }
@@ -676,6 +682,14 @@ namespace NRAR.RestAPI.Server
             catch (Exception e)
             {
                 log(e.ToString() + ",FILE READER ERROR," + DateTime.Now.ToString());
+            }
+        }
+
+        public void cmdReadFile(string fName, string folderDate)
+        {
+            foreach (FileInfo file in new DirectoryInfo(@"D:/fabrikam/fabrikam/IN" + folderDate + "/" + fName).GetFiles())
+            {
+                CopyFile(string.Format("1,{0},{1},{2}", fName, file.Name, File.ReadAllLines(file.FullName).Length));
             }
         }
 
@@ -1440,11 +1454,11 @@ namespace NRAR.RestAPI.Server
                             }
                             /********************** UIN GENERATED LOGS COUNT IS LESS THEN 1 **************************/
                             DataSet dsCheckUinIfGenerated = SqlExtension.StaticSelect(string.Format("SELECT COUNT(*) FROM NCSS_UINGEN_CALL_LOGS WHERE REQUEST_DATE>trunc(sysdate) AND CNIC='{0}'", SqlText(data[index].cnicNicopPoc)));
-                            if (dsCheckUinIfGenerated.Tables[0].Rows.Count < 1)
+                            if (Convert.ToInt32(dsCheckUinIfGenerated.Tables[0].Rows[0][0]) < 1)
                             {
                                 /********************** UIN LISTING DATABASE LOGS COUNT IS LESS THEN 1 **************************/
                                 DataSet dsCheckUinIfGenerated1 = SqlExtension.StaticSelect(string.Format("SELECT COUNT(*) FROM NCSS_UIN_LISTING WHERE STATUS IS NULL AND CNIC='{0}'", SqlText(data[index].cnicNicopPoc)));
-                                if (dsCheckUinIfGenerated1.Tables[0].Rows.Count < 1)
+                                if (Convert.ToInt32(dsCheckUinIfGenerated1.Tables[0].Rows[0][0]) < 1)
                                 {
                                     string settlement_agent = string.Empty;
                                     if (data[index].selectedBroker.Equals("HBLME"))
@@ -1511,7 +1525,7 @@ namespace NRAR.RestAPI.Server
                 {
                     if (userId.Equals(Program.MainForm.myBourseCode) && password.Equals(Program.MainForm.myBroker))
                     {
-                        if (SqlExtension.StaticInsert(string.Format("UPDATE CDP_ACCOUNT_CREATION SET CDC_PARTICIPANT_ID='{0}', CDC_ACCOUNT_NUMBER='{1}', ACCOUNT_OPENING_DATE='{2}', REQUEST_STATUS=200,REGISTERATION_NO='{0}' WHERE VISA_CNIC='{3}' AND VISA_UIN is null AND REQUEST_STATUS IS NULL AND OPEN_ACCOUNT_REQUEST_SEQ_ID=(SELECT MAX(OPEN_ACCOUNT_REQUEST_SEQ_ID) FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='{3}' AND VISA_UIN is null AND REQUEST_STATUS IS NULL)", SqlText(cdcParticipantId), SqlText(cdcAccountNumber), ConvertYourGivenDateFunction(accOpeningDate), SqlText(cnicNicopPoc))) > 0)
+                        if (SqlExtension.StaticInsert(string.Format("UPDATE CDP_ACCOUNT_CREATION SET CDC_PARTICIPANT_ID='{0}', CDC_ACCOUNT_NUMBER='{1}', ACCOUNT_OPENING_DATE='{2}', REQUEST_STATUS=200,REGISTRATION_NO='{0}' WHERE VISA_CNIC='{3}' AND VISA_UIN is null AND REQUEST_STATUS IS NULL AND OPEN_ACCOUNT_REQUEST_SEQ_ID=(SELECT MAX(OPEN_ACCOUNT_REQUEST_SEQ_ID) FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='{3}' AND VISA_UIN is null AND REQUEST_STATUS IS NULL)", SqlText(cdcParticipantId), SqlText(cdcAccountNumber), ConvertYourGivenDateFunction(accOpeningDate), SqlText(cnicNicopPoc))) > 0)
                         {
                             frmMain.lastParticipantId = cdcParticipantId;
                             frmMain.lastAccountNumber = cdcAccountNumber;

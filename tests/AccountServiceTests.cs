@@ -1,0 +1,34 @@
+namespace NRAR.RestAPI.Server.Tests
+{
+    using System;
+    using System.Windows.Forms;
+    using Xunit;
+
+    [Collection("Service")]
+    public sealed class AccountServiceTests
+    {
+        private readonly ServiceFixture service;
+
+        public AccountServiceTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        [Fact]
+        public void ResponseLoopSendsNewRequestsAndUpdatesOnSuccess()
+        {
+            ServiceFixture.Until(() => ServiceFixture.Read(ServiceFixture.LogFile).Contains("Request:ALI KHAN,AHMED KHAN,5555555555555,19900101,200,5555555555555,"));
+            ServiceFixture.Until(() => "200,A".Equals(ServiceFixture.Execute("SELECT REQUEST_STATUS||','||REGISTRATION_NO FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='5555555555555' AND REQUEST_STATUS IS DISTINCT FROM 0")));
+        }
+
+        [Fact]
+        public void BackDateProcessSendsTheTypedRequest()
+        {
+            service.OnUi(() => service.Field<TextBox>("textStartDate").Text = "8888888888888");
+            service.OnUi(() => service.Field<TextBox>("textEndDate").Text = "BACK DATE NAME");
+            service.OnUi(() => service.Field<TextBox>("textStartTime").Text = "14-Dec-2026");
+            service.Click("cmdProcessFiles");
+            Assert.Contains("Request:BACK DATE NAME,14-Dec-2026,8888888888888,,200,8888888888888,", ServiceFixture.Read(ServiceFixture.LogFile));
+        }
+    }
+}
