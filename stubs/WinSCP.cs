@@ -61,7 +61,6 @@ namespace WinSCP
         {
             client = new FtpClient(options.HostName, options.UserName, options.Password, options.PortNumber);
             client.Config.EncryptionMode = options.FtpSecure == FtpSecure.Explicit ? FtpEncryptionMode.Explicit : FtpEncryptionMode.None;
-            client.Config.DataConnectionType = FtpDataConnectionType.PASV;
             client.Connect();
         }
 
