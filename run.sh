@@ -19,9 +19,11 @@ fi
 
 # PostgreSQL on loopback, run by the postgres user.
 if ! $PG/pg_isready -h 127.0.0.1 -q; then
+    # A new data folder each time: one kept from a stopped machine holds a stale postmaster.pid.
     data=/var/tmp/nrar-pg
-    [ -d $data ] || su postgres -c "$PG/initdb -D $data -A trust -U postgres" >/dev/null
-    su postgres -c "$PG/pg_ctl -D $data -o '-c listen_addresses=127.0.0.1 -k /tmp' -l $data.log -w start" >/dev/null
+    rm -rf $data $data.log
+    su postgres -c "$PG/initdb -D $data -A trust -U postgres" >/dev/null
+    su postgres -c "$PG/pg_ctl -D $data -o '-c listen_addresses=127.0.0.1 -k $data' -l $data.log -w start" >/dev/null
 fi
 sql() { psql -h 127.0.0.1 -U postgres -v ON_ERROR_STOP=1 -q "$@"; }
 sql -tc "SELECT 1 FROM pg_roles WHERE rolname='nrar'" | grep -q 1 || sql -c "CREATE ROLE nrar LOGIN PASSWORD 'nrar'"
@@ -45,7 +47,7 @@ pgrep -f AccountService.exe >/dev/null || (mono stubs/AccountService/bin/Debug/n
 
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99
-    pgrep -x Xvfb >/dev/null || (Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
+    pgrep -x Xvfb >/dev/null || (rm -f /tmp/.X99-lock; Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
     sleep 1
 fi
 
