@@ -17,8 +17,8 @@ namespace NRAR.RestAPI.Server.Tests
         [Fact]
         public void ResponseLoopSendsNewRequestsAndUpdatesOnSuccess()
         {
-            ServiceFixture.Until(() => ServiceFixture.Read(ServiceFixture.LogFile).Contains("Request:ALI KHAN,AHMED KHAN,5555555555555,19900101,200,5555555555555,"));
-            ServiceFixture.Until(() => "200,A".Equals(ServiceFixture.Execute("SELECT REQUEST_STATUS||','||REGISTRATION_NO FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='5555555555555' AND REQUEST_STATUS IS DISTINCT FROM 0")));
+            Assert.Contains("Request:ALI KHAN,AHMED KHAN,5555555555555,19900101,200,5555555555555,", ServiceFixture.Read(ServiceFixture.LogFile));
+            Assert.Equal("200,A", ServiceFixture.Execute(ServiceFixture.SentRequest));
         }
 
         [Fact]

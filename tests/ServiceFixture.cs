@@ -14,6 +14,7 @@ namespace NRAR.RestAPI.Server.Tests
         public const string FtpRoot = "/srv/nrarftp/Incoming/nrarftp/";
         public const string Settled = "01-Dec-2026";
         public const string BackDate = "02-Dec-2026";
+        public const string SentRequest = "SELECT REQUEST_STATUS||','||REGISTRATION_NO FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='5555555555555' AND REQUEST_STATUS IS DISTINCT FROM 0";
         public readonly frmMain Form;
 
         public ServiceFixture()
@@ -45,6 +46,11 @@ namespace NRAR.RestAPI.Server.Tests
             created.WaitOne();
             Form = Program.MainForm = form;
             Form.Invoke((MethodInvoker)Form.cmdServiceStart);
+
+            // The loops' first passes write the day's log with no lock: the tests begin when the response
+            // loop has logged and updated the pending row of data.sql, and the FTP loop has synced the settled folder.
+            Until(() => "200,A".Equals(Execute(SentRequest)));
+            Until(() => File.Exists(FtpRoot + "SETTLED/trades.csv") && File.Exists("D:/fabrikam/fabrikam/IN" + Settled + "/incoming.csv"));
         }
 
         public static string LogFile

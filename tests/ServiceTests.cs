@@ -131,7 +131,6 @@ namespace NRAR.RestAPI.Server.Tests
         [Fact]
         public void LogFileChangeSetsTheServiceUrl()
         {
-            ServiceFixture.Until(() => ServiceFixture.Read(ServiceFixture.LogFile).Contains(",5555555555555,19900101,"));
             string url = service.Form.myServiceUrl;
             service.Click("mnuLogFile");
             Assert.Equal(url, service.OnUi(() => service.Field<TextBox>("txtLogFileName").Text));

@@ -13,15 +13,9 @@ namespace NRAR.RestAPI.Server.Tests
             this.service = service;
         }
 
-        private static void SettledFoldersSynced()
-        {
-            ServiceFixture.Until(() => File.Exists(ServiceFixture.FtpRoot + "SETTLED/trades.csv") && File.Exists("D:/fabrikam/fabrikam/IN" + ServiceFixture.Settled + "/incoming.csv"));
-        }
-
         [Fact]
         public void ProcessLoopUploadsSettledFoldersAndDownloadsTheDay()
         {
-            SettledFoldersSynced();
             Assert.Equal("1\n2\n", File.ReadAllText(ServiceFixture.FtpRoot + "SETTLED/trades.csv"));
             Assert.Equal("from the server", File.ReadAllText("D:/fabrikam/fabrikam/IN" + ServiceFixture.Settled + "/incoming.csv"));
         }
@@ -40,7 +34,6 @@ namespace NRAR.RestAPI.Server.Tests
         [Fact]
         public void WrongFtpPasswordIsLogged()
         {
-            SettledFoldersSynced();
             string password = service.Form.brokerpass;
             service.Form.brokerpass = "wrong";
             Assert.False(service.Form.copyAllFiles(ServiceFixture.Settled));
