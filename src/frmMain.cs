@@ -237,7 +237,8 @@ namespace NRAR.RestAPI.Server
             if (File.Exists(@"D:/winscp/CDP/version.txt"))
             {
                 StreamReader sr = new StreamReader(@"D:/winscp/CDP/version.txt");
-                colorValue = sr.ReadLine().ToString();
+                string[] version = sr.ReadLine().ToString().Split(',');
+                colorValue = version.Length > 2 ? version[2] : version[0];
                 sr.Close();
             }
             else
@@ -344,7 +345,7 @@ namespace NRAR.RestAPI.Server
             }
 
             StreamWriter sWriter = System.IO.File.CreateText("D:/winscp/CDP/version.txt");
-            sWriter.WriteLine(myBourseCode + "," + myBroker + "," + colorValue + "," + myBankShortCode + "," + myDFlag + "," + myServiceUrl + "," + myPSX_ID + "," + brokerip + "," + mySecuritymarket + "," + brokershortcode + "," + brokerport + "," + brokeruser + "," + brokerpass + "," + myTickerName + ",");
+            sWriter.WriteLine(myBourseCode + "," + myBroker + "," + colorValue + "," + myBankShortCode + "," + myDFlag + "," + myServiceUrl + "," + myPSX_ID + "," + brokerip + "," + mySecuritymarket + "," + brokershortcode + "," + brokerport + "," + brokeruser + ",****," + myTickerName + ",");
             sWriter.Close();
 
             Thread thrListening = new Thread(this.cmdLogUIN);
@@ -415,7 +416,7 @@ namespace NRAR.RestAPI.Server
         {
             try
             {
-                string path = @"D:/fabrikam/fabrikam/IN" + folderDate + "/" + fName;
+                string path = @"D:/fabrikam/fabrikam/IN/" + folderDate + "/" + fName;
                 if (Directory.Exists(path))
                 {
                     // Setup session options
@@ -437,7 +438,7 @@ namespace NRAR.RestAPI.Server
                         TransferOptions transferOptions = new TransferOptions();
                         transferOptions.TransferMode = TransferMode.Binary;
                         TransferOperationResult transferResult;
-                        transferResult = session.PutFiles(@"D:/fabrikam/fabrikam/IN" + folderDate + "/" + fName, @"/Incoming/" + brokeruser + "/" + fName, false, transferOptions);
+                        transferResult = session.PutFiles(@"D:/fabrikam/fabrikam/IN/" + folderDate + "/" + fName, @"/Incoming/" + brokeruser + "/" + fName, false, transferOptions);
 
                         // Throw on any error
                         transferResult.Check();
@@ -475,7 +476,7 @@ namespace NRAR.RestAPI.Server
         }
         private void cmdBackDateProcess(object sender, EventArgs e)
         {
-            string myPath = @"D:/fabrikam/fabrikam/IN" + dtBackDate.Value.ToString("dd-MMM-yyyy") + "/";
+            string myPath = @"D:/fabrikam/fabrikam/IN/" + dtBackDate.Value.ToString("dd-MMM-yyyy") + "/";
             if (Directory.Exists(myPath))
             {
                 DirectoryInfo directory = new DirectoryInfo(myPath);
@@ -589,9 +590,9 @@ namespace NRAR.RestAPI.Server
         {
             try
             {
-                if(!Directory.Exists(@"D:/fabrikam/fabrikam/IN"+folderDate+"/"))
+                if(!Directory.Exists(@"D:/fabrikam/fabrikam/IN/"+folderDate+"/"))
                 {
-                    Directory.CreateDirectory(@"D:/fabrikam/fabrikam/IN" + folderDate + "/");
+                    Directory.CreateDirectory(@"D:/fabrikam/fabrikam/IN/" + folderDate + "/");
                 }
                 // Setup session options
                 SessionOptions sessionOptions = new SessionOptions
@@ -612,7 +613,7 @@ namespace NRAR.RestAPI.Server
                     TransferOptions transferOptions = new TransferOptions();
                     transferOptions.TransferMode = TransferMode.Binary;
                     TransferOperationResult transferResult;
-                    transferResult = session.GetFiles(@"/Incoming/" + brokeruser + "/" + folderDate + "/", @"D:/fabrikam/fabrikam/IN" + folderDate + "/", false, transferOptions);
+                    transferResult = session.GetFiles(@"/Incoming/" + brokeruser + "/" + folderDate + "/", @"D:/fabrikam/fabrikam/IN/" + folderDate + "/", false, transferOptions);
 
                     // Throw on any error
                     transferResult.Check();
@@ -654,7 +655,7 @@ namespace NRAR.RestAPI.Server
                         DataSet dsModify_ = SqlExtension.StaticSelect(strQuery_);
                         foreach (DataRow rw in dsModify_.Tables[0].Rows)
                         {
-                            this.Invoke((MethodInvoker)(() => copySingleFile(rw["FILE_NAME"].ToString(), rw["FOLDER_DATE"].ToString())));
+                            copySingleFile(rw["FILE_NAME"].ToString(), rw["FOLDER_DATE"].ToString());
                             copyAllFiles(rw["FOLDER_DATE"].ToString());
                         }
                     }
@@ -671,7 +672,7 @@ namespace NRAR.RestAPI.Server
         {
             try
             {
-                DirectoryInfo dir = new DirectoryInfo(@"D:/fabrikam/fabrikam/IN" + folderDate + "/");
+                DirectoryInfo dir = new DirectoryInfo(@"D:/fabrikam/fabrikam/IN/" + folderDate + "/");
                 DirectoryInfo[] Files = dir.GetDirectories();
                 foreach (DirectoryInfo file in Files)
                 {
@@ -687,7 +688,7 @@ namespace NRAR.RestAPI.Server
 
         public void cmdReadFile(string fName, string folderDate)
         {
-            foreach (FileInfo file in new DirectoryInfo(@"D:/fabrikam/fabrikam/IN" + folderDate + "/" + fName).GetFiles())
+            foreach (FileInfo file in new DirectoryInfo(@"D:/fabrikam/fabrikam/IN/" + folderDate + "/" + fName).GetFiles())
             {
                 CopyFile(string.Format("1,{0},{1},{2}", fName, file.Name, File.ReadAllLines(file.FullName).Length));
             }
@@ -759,7 +760,7 @@ namespace NRAR.RestAPI.Server
         {
             Response weatherResponse;
 
-            string urlparameters = @"a_VISA_FIRM=" + myBankShortCode + "&a_VISA_BROKER=" + myDFlag + "&a_VISA_SELECT_BROKER=" + agentCode + "&a_VISA_CNIC=" + cnic + "&a_VISA_FULL_NAME=" + fullName + "&a_VISA_FATHER_NAME=" + fatherName + "&a_VISA_DATE_BIRTH=" + dateOfBirth + "&a_VISA_PASSPORT_NO=" + passportNo + "&i_type=BULKSUBMIT&status=200&requestfrom=PSX_DSAgent";
+            string urlparameters = @"a_VISA_FIRM=" + WebUtility.UrlEncode(myBankShortCode) + "&a_VISA_BROKER=" + WebUtility.UrlEncode(myDFlag) + "&a_VISA_SELECT_BROKER=" + WebUtility.UrlEncode(agentCode) + "&a_VISA_CNIC=" + WebUtility.UrlEncode(cnic) + "&a_VISA_FULL_NAME=" + WebUtility.UrlEncode(fullName) + "&a_VISA_FATHER_NAME=" + WebUtility.UrlEncode(fatherName) + "&a_VISA_DATE_BIRTH=" + WebUtility.UrlEncode(dateOfBirth) + "&a_VISA_PASSPORT_NO=" + WebUtility.UrlEncode(passportNo) + "&i_type=BULKSUBMIT&status=200&requestfrom=PSX_DSAgent";
             var postService = (HttpWebRequest)WebRequest.Create(url);
             postService.Method = "POST";
             UTF8Encoding encoding = new UTF8Encoding();
@@ -790,7 +791,7 @@ namespace NRAR.RestAPI.Server
             catch (WebException ex)
             {
                 WebResponse errorResponse = ex.Response;
-                using (Stream stream = errorResponse.GetResponseStream())
+                using (Stream stream = errorResponse == null ? Stream.Null : errorResponse.GetResponseStream())
                 {
                     StreamReader sr = new StreamReader(stream, Encoding.GetEncoding("utf-8"));
                     String errorText = sr.ReadToEnd();
@@ -812,7 +813,7 @@ namespace NRAR.RestAPI.Server
 
                     foreach (DataRow row in ds.Tables[0].Rows)
                     {
-                        Response response = this.SendOpenAccountRequest(myServiceUrl, myPSX_ID, row["VISA_CNIC"].ToString(), row["VISA_FULL_NAME"].ToString(), row["VISA_FATHER_NAME"].ToString(), row["VISA_DATE_BIRTH"].ToString(), System.Text.RegularExpressions.Regex.Replace(row["VISA_PASSPORT_NO"].ToString(), @"/[^A-Z0-9]/gi", string.Empty).Trim());
+                        Response response = this.SendOpenAccountRequest(myServiceUrl, myPSX_ID, row["VISA_CNIC"].ToString(), row["VISA_FULL_NAME"].ToString(), row["VISA_FATHER_NAME"].ToString(), row["VISA_DATE_BIRTH"].ToString(), System.Text.RegularExpressions.Regex.Replace(row["VISA_PASSPORT_NO"].ToString(), @"[^A-Za-z0-9]", string.Empty).Trim());
                         System.IO.TextWriter twLog = System.IO.File.AppendText(@"D:\\winscp\\CDP\\LOGS\\" + logfilename);
                         twLog.WriteLine(string.Format("Request:{0},{1},{2},{3},{4},{5},{6}", row["VISA_FULL_NAME"].ToString(), row["VISA_FATHER_NAME"].ToString(), row["VISA_CNIC"].ToString(), row["VISA_DATE_BIRTH"].ToString(), response.responseCode, response.response, response.errorDescription));
                         twLog.Flush();
@@ -820,7 +821,7 @@ namespace NRAR.RestAPI.Server
                         if (response.responseCode.Equals("200"))
                         {
                             string settlement_agent = row["PASSPORT_ACCOUNT"].ToString().Equals("PAK") ? "A" : row["PASSPORT_ACCOUNT"].ToString();
-                            SqlExtension.StaticInsert(string.Format("UPDATE CDP_ACCOUNT_CREATION SET REQUEST_STATUS=200,REGISTRATION_NO='{0}' WHERE VISA_CNIC='{1}' AND VISA_UIN='{2}' AND REQUEST_STATUS is null AND OPEN_ACCOUNT_REQUEST_SEQ_ID=(SELECT MAX(OPEN_ACCOUNT_REQUEST_SEQ_ID) FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='{1}' AND VISA_UIN='{2}' AND REQUEST_STATUS is null)", SqlText(settlement_agent), SqlText(row["VISA_CNIC"].ToString()), SqlText(row["VISA_UIN"].ToString())));
+                            SqlExtension.StaticInsert(string.Format("UPDATE CDP_ACCOUNT_CREATION SET REQUEST_STATUS=200,REGISTRATION_NO='{0}' WHERE VISA_CNIC='{1}' AND VISA_UIN='{2}' AND REQUEST_STATUS=0 AND OPEN_ACCOUNT_REQUEST_SEQ_ID=(SELECT MAX(OPEN_ACCOUNT_REQUEST_SEQ_ID) FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='{1}' AND VISA_UIN='{2}' AND REQUEST_STATUS=0)", SqlText(settlement_agent), SqlText(row["VISA_CNIC"].ToString()), SqlText(row["VISA_UIN"].ToString())));
                         }
                     }
                 }
@@ -1437,9 +1438,9 @@ namespace NRAR.RestAPI.Server
                 string log = string.Empty;
 
                 Response response = new Response("Rejected", "000", "Rejected");
-                log = log + string.Format("Request:{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20},{21},{22},{23},{24},{25},{26},{27},{28},{29},{30}", data[0].bankId, data[0].bankShortCode, data[0].brokerShortCode, data[0].fullName, data[0].fatherSpouseName, data[0].motherMaidenName, ConvertYourGivenDateFunction(data[0].dateofBirth), data[0].placeofBirth, data[0].cnicNicopPoc, data[0].uinType, ConvertYourGivenDateFunction(data[0].cnicNicopPocDateofIssuance), data[0].opfmembershipnumber, data[0].passportNumber, data[0].nationalities, data[0].emailAddress, data[0].landlineNumber, data[0].cellNumber, data[0].completeMailingAddress, data[0].fatcaCRSDeclaration, data[0].profession, data[0].sourceofIncome, data[0].existingBankAccountDetailsofcustomer, data[0].ibanofNRANCAAccount, data[0].uploadedFileNames, data[0].numberofDocuments, data[0].termsandconditionagreed, data[0].selectedBroker, data[0].securitymarket, data[0].reserved,userId,"****");
                 try
                 {
+                    log = log + string.Format("Request:{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20},{21},{22},{23},{24},{25},{26},{27},{28},{29},{30}", data[0].bankId, data[0].bankShortCode, data[0].brokerShortCode, data[0].fullName, data[0].fatherSpouseName, data[0].motherMaidenName, ConvertYourGivenDateFunction(data[0].dateofBirth), data[0].placeofBirth, data[0].cnicNicopPoc, data[0].uinType, ConvertYourGivenDateFunction(data[0].cnicNicopPocDateofIssuance), data[0].opfmembershipnumber, data[0].passportNumber, data[0].nationalities, data[0].emailAddress, data[0].landlineNumber, data[0].cellNumber, data[0].completeMailingAddress, data[0].fatcaCRSDeclaration, data[0].profession, data[0].sourceofIncome, data[0].existingBankAccountDetailsofcustomer, data[0].ibanofNRANCAAccount, data[0].uploadedFileNames, data[0].numberofDocuments, data[0].termsandconditionagreed, data[0].selectedBroker, data[0].securitymarket, data[0].reserved,userId,"****");
                     if (userId.Equals(Program.MainForm.myBourseCode) && password.Equals(Program.MainForm.myBroker))
                     {
                         for (int index = 0; index < data.Length; index++)
@@ -1720,8 +1721,9 @@ namespace NRAR.RestAPI.Server
                         strResp = "201 USERNAME NULL OR EMPTY";
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    frmMain.log(e.ToString());
                     strResp = "20065";
                 }
                 Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.CopyFile(string.Format("1,{0}", myLog))));

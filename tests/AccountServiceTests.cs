@@ -19,6 +19,7 @@ namespace NRAR.RestAPI.Server.Tests
         {
             Assert.Contains("Request:ALI KHAN,AHMED KHAN,5555555555555,19900101,200,5555555555555,", ServiceFixture.Read(ServiceFixture.LogFile));
             Assert.Equal("200,A", ServiceFixture.Execute(ServiceFixture.SentRequest));
+            Assert.Equal(1L, ServiceFixture.Execute("SELECT COUNT(*) FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='5555555555555' AND REQUEST_STATUS IS NULL"));
         }
 
         [Fact]

@@ -14,19 +14,28 @@ namespace NRAR.RestAPI.Server.Tests
         public const string FtpRoot = "/srv/nrarftp/Incoming/nrarftp/";
         public const string Settled = "01-Dec-2026";
         public const string BackDate = "02-Dec-2026";
-        public const string SentRequest = "SELECT REQUEST_STATUS||','||REGISTRATION_NO FROM CDP_ACCOUNT_CREATION WHERE VISA_CNIC='5555555555555' AND REQUEST_STATUS IS DISTINCT FROM 0";
+        public const string SentRequest = "SELECT REQUEST_STATUS||','||REGISTRATION_NO FROM CDP_ACCOUNT_CREATION WHERE VISA_PASSPORT_NO='AB123'";
         public readonly frmMain Form;
 
         public ServiceFixture()
         {
             string output = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string uploaded in new[] { FtpRoot + "SETTLED", FtpRoot + "BACKDATED" })
+            {
+                if (Directory.Exists(uploaded))
+                {
+                    Directory.Delete(uploaded, true);
+                }
+            }
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nrar-" + Guid.NewGuid().ToString("N"))).FullName;
-            foreach (string folder in new[] { "D:/winscp/CDP", @"C:\\D-Drive\\Down\\CDP\\OUT", "D:/fabrikam/fabrikam/IN/" + Settled, "D:/fabrikam/fabrikam/IN" + Settled + "/SETTLED", "D:/fabrikam/fabrikam/IN" + BackDate + "/BACKDATED", FtpRoot + Settled })
+            foreach (string folder in new[] { "D:/winscp/CDP", @"C:\\D-Drive\\Down\\CDP\\OUT", "D:/fabrikam/fabrikam/IN/" + Settled + "/SETTLED", "D:/fabrikam/fabrikam/IN/" + BackDate + "/BACKDATED", FtpRoot + Settled })
             {
                 Directory.CreateDirectory(folder);
             }
-            File.WriteAllText("D:/fabrikam/fabrikam/IN" + Settled + "/SETTLED/trades.csv", "1\n2\n");
-            File.WriteAllText("D:/fabrikam/fabrikam/IN" + BackDate + "/BACKDATED/backdated.csv", "1\n2\n3\n");
+            File.WriteAllText("D:/fabrikam/fabrikam/IN/" + Settled + "/SETTLED/trades.csv", "1\n2\n");
+            File.WriteAllText("D:/fabrikam/fabrikam/IN/" + BackDate + "/BACKDATED/backdated.csv", "1\n2\n3\n");
+            // version.txt as an earlier start left it: this start is the second.
+            File.WriteAllText("D:/winscp/CDP/version.txt", "NRARUSER,NRARPASS,KOVAL,HBL,D,http://127.0.0.1:5020/,PSX01,127.0.0.1,PSX,localhost,2121,nrarftp,nrarftppass,NRAR,\r\n");
             File.WriteAllText(FtpRoot + Settled + "/incoming.csv", "from the server");
             Execute("DROP SCHEMA public CASCADE; CREATE SCHEMA public;" + string.Concat(Array.ConvertAll(new[] { "schema.sql", "settings.sql", "data.sql" }, f => File.ReadAllText(Path.Combine(output, f)))));
 
@@ -50,7 +59,7 @@ namespace NRAR.RestAPI.Server.Tests
             // The loops' first passes write the day's log with no lock: the tests begin when the response
             // loop has logged and updated the pending row of data.sql, and the FTP loop has synced the settled folder.
             Until(() => "200,A".Equals(Execute(SentRequest)));
-            Until(() => File.Exists(FtpRoot + "SETTLED/trades.csv") && File.Exists("D:/fabrikam/fabrikam/IN" + Settled + "/incoming.csv"));
+            Until(() => File.Exists(FtpRoot + "SETTLED/trades.csv") && File.Exists("D:/fabrikam/fabrikam/IN/" + Settled + "/incoming.csv"));
         }
 
         public static string LogFile

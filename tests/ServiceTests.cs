@@ -52,7 +52,8 @@ namespace NRAR.RestAPI.Server.Tests
             Assert.Equal("http://127.0.0.1:5020/", service.Form.myServiceUrl);
             Assert.Equal(2121, service.Form.brokerport);
             Assert.Equal("Nric2Ncss Service *** (127.0.0.1:5432/nrar_test) ***", service.OnUi(() => service.Form.Text));
-            Assert.Equal("NRARUSER,NRARPASS,,HBL,D,http://127.0.0.1:5020/,PSX01,127.0.0.1,PSX,localhost,2121,nrarftp,nrarftppass,NRAR,", File.ReadAllLines("D:/winscp/CDP/version.txt")[0]);
+            Assert.Equal("KOVAL", frmMain.colorValue);
+            Assert.Equal("NRARUSER,NRARPASS,KOVAL,HBL,D,http://127.0.0.1:5020/,PSX01,127.0.0.1,PSX,localhost,2121,nrarftp,****,NRAR,", File.ReadAllLines("D:/winscp/CDP/version.txt")[0]);
             Assert.Contains("Earmarking", new WebClient().DownloadString("http://127.0.0.1:5010/?wsdl"));
             Assert.Contains("Service is started...!", service.ConsoleText);
         }

@@ -17,7 +17,7 @@ namespace NRAR.RestAPI.Server.Tests
         public void ProcessLoopUploadsSettledFoldersAndDownloadsTheDay()
         {
             Assert.Equal("1\n2\n", File.ReadAllText(ServiceFixture.FtpRoot + "SETTLED/trades.csv"));
-            Assert.Equal("from the server", File.ReadAllText("D:/fabrikam/fabrikam/IN" + ServiceFixture.Settled + "/incoming.csv"));
+            Assert.Equal("from the server", File.ReadAllText("D:/fabrikam/fabrikam/IN/" + ServiceFixture.Settled + "/incoming.csv"));
         }
 
         [Fact]
