@@ -78,17 +78,17 @@ namespace NRAR.RestAPI.Server
         private TextBox txtConsole;
         private PictureBox picLogo;
         private PictureBox picProgress;
-        private Button cmdProcessFiles;
-        private TextBox textStartDate;
+        private Button btnSendRequest;
+        private TextBox txtCnic;
         private Label lbl1;
         private Label lbl2;
-        private TextBox textEndDate;
+        private TextBox txtFullName;
         private Label lbl3;
-        private TextBox textStartTime;
+        private TextBox txtOpeningDate;
         private CheckBox chkAccDate;
-        private TextBox textEndAcc;
+        private TextBox txtAccountNumber;
         private Label lbl5;
-        private TextBox textEndTime;
+        private TextBox txtParticipantId;
         private Label lbl4;
         private MenuStrip menuStrip1;
         private ToolStripMenuItem mnuFile;
@@ -156,9 +156,9 @@ namespace NRAR.RestAPI.Server
                     {
                         if (sValue[i].StartsWith("6"))
                         {
-                            textEndTime.Text = lastParticipantId;
-                            textEndAcc.Text = lastAccountNumber;
-                            textStartDate.Text = lastCnic;
+                            txtParticipantId.Text = lastParticipantId;
+                            txtAccountNumber.Text = lastAccountNumber;
+                            txtCnic.Text = lastCnic;
                         }
 
                         txtConsole.AppendText(sValue[i] + "\r\n");
@@ -186,7 +186,7 @@ namespace NRAR.RestAPI.Server
             logfilename = DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
 
             DateTime dt = new DateTime(2026, 11, 1);
-            textStartTime.Text = DateTime.Now.ToString("dd-MMM-yyyy");
+            txtOpeningDate.Text = DateTime.Now.ToString("dd-MMM-yyyy");
 
             if (DateTime.Now > dt)
             {
@@ -696,42 +696,42 @@ namespace NRAR.RestAPI.Server
 
         public void cmdBackPanelOff()
         {
-            textStartDate.Visible = false;
-            textStartTime.Visible = false;
-            textEndDate.Visible = false;
+            txtCnic.Visible = false;
+            txtOpeningDate.Visible = false;
+            txtFullName.Visible = false;
             lbl1.Visible = false;
             lbl2.Visible = false;
             lbl3.Visible = false;
-            textEndTime.Visible = false;
-            textEndAcc.Visible = false;
+            txtParticipantId.Visible = false;
+            txtAccountNumber.Visible = false;
             lbl4.Visible = false;
             lbl5.Visible = false;
-            cmdProcessFiles.Visible = false;
+            btnSendRequest.Visible = false;
             this.Height = 372;
             TrueFalse = false;
         }
 
         public void checkBackDateSettlementExitsIs()
         {
-            textStartDate.Visible = true;
-            textStartTime.Visible = true;
-            textEndDate.Visible = true;
+            txtCnic.Visible = true;
+            txtOpeningDate.Visible = true;
+            txtFullName.Visible = true;
             lbl1.Visible = true;
             lbl2.Visible = true;
             lbl3.Visible = true;
-            textEndTime.Visible = true;
-            textEndAcc.Visible = true;
+            txtParticipantId.Visible = true;
+            txtAccountNumber.Visible = true;
             lbl4.Visible = true;
             lbl5.Visible = true;
-            cmdProcessFiles.Visible = true;
+            btnSendRequest.Visible = true;
             this.Height = 444;
             TrueFalse = true;
         }
-        private void cmdProcessFiles_Click(object sender, EventArgs e)
+        private void btnSendRequest_Click(object sender, EventArgs e)
         {
-            string strPair = textEndDate.Text;
-            string openingdate = textStartTime.Text;
-            string cnic = textStartDate.Text;
+            string strPair = txtFullName.Text;
+            string openingdate = txtOpeningDate.Text;
+            string cnic = txtCnic.Text;
             string strParam = "";
             string reserved = "";
             try
@@ -876,17 +876,17 @@ namespace NRAR.RestAPI.Server
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmMain));
             this.txtConsole = new TextBox();
-            this.cmdProcessFiles = new Button();
-            this.textStartDate = new TextBox();
+            this.btnSendRequest = new Button();
+            this.txtCnic = new TextBox();
             this.lbl1 = new Label();
             this.lbl2 = new Label();
-            this.textEndDate = new TextBox();
+            this.txtFullName = new TextBox();
             this.lbl3 = new Label();
-            this.textStartTime = new TextBox();
+            this.txtOpeningDate = new TextBox();
             this.chkAccDate = new CheckBox();
-            this.textEndAcc = new TextBox();
+            this.txtAccountNumber = new TextBox();
             this.lbl5 = new Label();
-            this.textEndTime = new TextBox();
+            this.txtParticipantId = new TextBox();
             this.lbl4 = new Label();
             this.menuStrip1 = new MenuStrip();
             this.mnuFile = new ToolStripMenuItem();
@@ -927,22 +927,22 @@ namespace NRAR.RestAPI.Server
             this.txtConsole.Size = new Size(558, 231);
             this.txtConsole.TabIndex = 0;
             // 
-            // cmdProcessFiles
+            // btnSendRequest
             // 
-            this.cmdProcessFiles.Location = new Point(495, 357);
-            this.cmdProcessFiles.Name = "cmdProcessFiles";
-            this.cmdProcessFiles.Size = new Size(75, 23);
-            this.cmdProcessFiles.TabIndex = 5;
-            this.cmdProcessFiles.Text = "Process";
-            this.cmdProcessFiles.UseVisualStyleBackColor = true;
-            this.cmdProcessFiles.Click += new EventHandler(this.cmdProcessFiles_Click);
+            this.btnSendRequest.Location = new Point(495, 357);
+            this.btnSendRequest.Name = "btnSendRequest";
+            this.btnSendRequest.Size = new Size(75, 23);
+            this.btnSendRequest.TabIndex = 5;
+            this.btnSendRequest.Text = "Process";
+            this.btnSendRequest.UseVisualStyleBackColor = true;
+            this.btnSendRequest.Click += new EventHandler(this.btnSendRequest_Click);
             // 
-            // textStartDate
+            // txtCnic
             // 
-            this.textStartDate.Location = new Point(44, 342);
-            this.textStartDate.Name = "textStartDate";
-            this.textStartDate.Size = new Size(100, 20);
-            this.textStartDate.TabIndex = 6;
+            this.txtCnic.Location = new Point(44, 342);
+            this.txtCnic.Name = "txtCnic";
+            this.txtCnic.Size = new Size(100, 20);
+            this.txtCnic.TabIndex = 6;
             // 
             // lbl1
             // 
@@ -962,12 +962,12 @@ namespace NRAR.RestAPI.Server
             this.lbl2.TabIndex = 9;
             this.lbl2.Text = "Full Name";
             // 
-            // textEndDate
+            // txtFullName
             // 
-            this.textEndDate.Location = new Point(229, 343);
-            this.textEndDate.Name = "textEndDate";
-            this.textEndDate.Size = new Size(100, 20);
-            this.textEndDate.TabIndex = 8;
+            this.txtFullName.Location = new Point(229, 343);
+            this.txtFullName.Name = "txtFullName";
+            this.txtFullName.Size = new Size(100, 20);
+            this.txtFullName.TabIndex = 8;
             // 
             // lbl3
             // 
@@ -978,12 +978,12 @@ namespace NRAR.RestAPI.Server
             this.lbl3.TabIndex = 11;
             this.lbl3.Text = "Date";
             // 
-            // textStartTime
+            // txtOpeningDate
             // 
-            this.textStartTime.Location = new Point(382, 342);
-            this.textStartTime.Name = "textStartTime";
-            this.textStartTime.Size = new Size(100, 20);
-            this.textStartTime.TabIndex = 10;
+            this.txtOpeningDate.Location = new Point(382, 342);
+            this.txtOpeningDate.Name = "txtOpeningDate";
+            this.txtOpeningDate.Size = new Size(100, 20);
+            this.txtOpeningDate.TabIndex = 10;
             // 
             // chkAccDate
             // 
@@ -998,12 +998,12 @@ namespace NRAR.RestAPI.Server
             this.chkAccDate.UseVisualStyleBackColor = true;
             this.chkAccDate.CheckedChanged += new EventHandler(this.chkAccDate_CheckedChanged);
             // 
-            // textEndAcc
+            // txtAccountNumber
             // 
-            this.textEndAcc.Location = new Point(382, 368);
-            this.textEndAcc.Name = "textEndAcc";
-            this.textEndAcc.Size = new Size(100, 20);
-            this.textEndAcc.TabIndex = 15;
+            this.txtAccountNumber.Location = new Point(382, 368);
+            this.txtAccountNumber.Name = "txtAccountNumber";
+            this.txtAccountNumber.Size = new Size(100, 20);
+            this.txtAccountNumber.TabIndex = 15;
             // 
             // lbl5
             // 
@@ -1014,12 +1014,12 @@ namespace NRAR.RestAPI.Server
             this.lbl5.TabIndex = 14;
             this.lbl5.Text = "Part. ID";
             // 
-            // textEndTime
+            // txtParticipantId
             // 
-            this.textEndTime.Location = new Point(229, 369);
-            this.textEndTime.Name = "textEndTime";
-            this.textEndTime.Size = new Size(100, 20);
-            this.textEndTime.TabIndex = 13;
+            this.txtParticipantId.Location = new Point(229, 369);
+            this.txtParticipantId.Name = "txtParticipantId";
+            this.txtParticipantId.Size = new Size(100, 20);
+            this.txtParticipantId.TabIndex = 13;
             // 
             // lbl4
             // 
@@ -1236,17 +1236,17 @@ namespace NRAR.RestAPI.Server
             this.Controls.Add(this.lblTitle);
             this.Controls.Add(this.pnlBackDate);
             this.Controls.Add(this.lbl4);
-            this.Controls.Add(this.textEndAcc);
+            this.Controls.Add(this.txtAccountNumber);
             this.Controls.Add(this.lbl5);
-            this.Controls.Add(this.textEndTime);
+            this.Controls.Add(this.txtParticipantId);
             this.Controls.Add(this.chkAccDate);
             this.Controls.Add(this.lbl3);
-            this.Controls.Add(this.textStartTime);
+            this.Controls.Add(this.txtOpeningDate);
             this.Controls.Add(this.lbl2);
-            this.Controls.Add(this.textEndDate);
+            this.Controls.Add(this.txtFullName);
             this.Controls.Add(this.lbl1);
-            this.Controls.Add(this.textStartDate);
-            this.Controls.Add(this.cmdProcessFiles);
+            this.Controls.Add(this.txtCnic);
+            this.Controls.Add(this.btnSendRequest);
             this.Controls.Add(this.picProgress);
             this.Controls.Add(this.picLogo);
             this.Controls.Add(this.txtConsole);

@@ -25,10 +25,10 @@ namespace NRAR.RestAPI.Server.Tests
         [Fact]
         public void BackDateProcessSendsTheTypedRequest()
         {
-            service.OnUi(() => service.Field<TextBox>("textStartDate").Text = "8888888888888");
-            service.OnUi(() => service.Field<TextBox>("textEndDate").Text = "BACK DATE NAME");
-            service.OnUi(() => service.Field<TextBox>("textStartTime").Text = "14-Dec-2026");
-            service.Click("cmdProcessFiles");
+            service.OnUi(() => service.Field<TextBox>("txtCnic").Text = "8888888888888");
+            service.OnUi(() => service.Field<TextBox>("txtFullName").Text = "BACK DATE NAME");
+            service.OnUi(() => service.Field<TextBox>("txtOpeningDate").Text = "14-Dec-2026");
+            service.Click("btnSendRequest");
             Assert.Contains("Request:BACK DATE NAME,14-Dec-2026,8888888888888,,200,8888888888888,", ServiceFixture.Read(ServiceFixture.LogFile));
         }
     }
