@@ -72,7 +72,7 @@ namespace NRAR.RestAPI.Server
         public static string lastParticipantId = string.Empty;
         public static string lastAccountNumber = string.Empty;
         public static string lastCnic = string.Empty;
-        public static bool TrueFalse = false;
+        public static bool backDateMode = false;
 
         private System.ComponentModel.IContainer components = null;
         private TextBox txtConsole;
@@ -222,16 +222,16 @@ namespace NRAR.RestAPI.Server
             if (File.Exists(@"BackDate.data"))
             {
                 chkAccDate.Visible = true;
-                checkBackDateSettlementExitsIs();
+                cmdBackDateOn();
                 chkAccDate.Checked = true;
                 chkAccDate.Enabled = false;
-                TrueFalse = true;
+                backDateMode = true;
             }
             else
             {
                 chkAccDate.Visible = false;
-                cmdBackPanelOff();
-                TrueFalse = false;
+                cmdBackDateOff();
+                backDateMode = false;
             }
 
             if (File.Exists(@"D:/winscp/CDP/version.txt"))
@@ -405,11 +405,11 @@ namespace NRAR.RestAPI.Server
         {
             if (chkAccDate.Checked)
             {
-                checkBackDateSettlementExitsIs();
+                cmdBackDateOn();
             }
             else
             {
-                cmdBackPanelOff();
+                cmdBackDateOff();
             }
         }
         public bool copySingleFile(string fName, string folderDate)
@@ -453,7 +453,7 @@ namespace NRAR.RestAPI.Server
             }
         }
 
-        private void cmdBackPanelOff(object sender, EventArgs e)
+        private void cmdMenuExit(object sender, EventArgs e)
         {
             DialogResult result = MessageBox.Show("Do you want to disable back date settlement..!", "Request", MessageBoxButtons.YesNo);
 
@@ -631,7 +631,7 @@ namespace NRAR.RestAPI.Server
         {
             while (true)
             {
-                if (!TrueFalse)
+                if (!backDateMode)
                 {
                     try
                     {
@@ -694,7 +694,7 @@ namespace NRAR.RestAPI.Server
             }
         }
 
-        public void cmdBackPanelOff()
+        public void cmdBackDateOff()
         {
             txtCnic.Visible = false;
             txtOpeningDate.Visible = false;
@@ -708,10 +708,10 @@ namespace NRAR.RestAPI.Server
             lbl5.Visible = false;
             btnSendRequest.Visible = false;
             this.Height = 372;
-            TrueFalse = false;
+            backDateMode = false;
         }
 
-        public void checkBackDateSettlementExitsIs()
+        public void cmdBackDateOn()
         {
             txtCnic.Visible = true;
             txtOpeningDate.Visible = true;
@@ -725,7 +725,7 @@ namespace NRAR.RestAPI.Server
             lbl5.Visible = true;
             btnSendRequest.Visible = true;
             this.Height = 444;
-            TrueFalse = true;
+            backDateMode = true;
         }
         private void btnSendRequest_Click(object sender, EventArgs e)
         {
@@ -1063,7 +1063,7 @@ namespace NRAR.RestAPI.Server
             this.mnuExit.Name = "mnuExit";
             this.mnuExit.Size = new Size(101, 22);
             this.mnuExit.Text = "Exit";
-            this.mnuExit.Click += new EventHandler(this.cmdBackPanelOff);
+            this.mnuExit.Click += new EventHandler(this.cmdMenuExit);
             // 
             // mnuProcess
             // 
@@ -1617,7 +1617,7 @@ namespace NRAR.RestAPI.Server
                                                                                 if (Trade.ToUpper().Equals("SELL") || Trade.ToUpper().Equals("BUY"))
                                                                                 {
                                                                                     myLog = myLog + string.Format("Response:{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11}", UserID, "****", TrnYear, TrnId, Broker, ElementID, AccountNumber, SecuritySymbol, Trade, Quantity, Cash,TradeDate);
-                                                                                    if (!frmMain.TrueFalse)
+                                                                                    if (!frmMain.backDateMode)
                                                                                     {
                                                                                         DataSet dsCheckAgainstCdcCheck = SqlExtension.StaticSelect(string.Format("SELECT ID FROM DSS_CDS_CUSTOMER_MASTER WHERE cus_cni='{0}' AND ACCOUNT='{1}'", SqlText(ElementID), AccountNumber));
                                                                                         if (dsCheckAgainstCdcCheck.Tables[0].Rows.Count > 0)
