@@ -508,41 +508,41 @@ namespace NRAR.RestAPI.Server
                 pnlBackDate.Visible = false;
             }
         }
-        private void cmdProcessFilesStart(object sender, MouseEventArgs e)
+        private void cmdBackPanelDragStart(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
                 myPoint = e.Location;
-                pnlBackDate.MouseUp += new MouseEventHandler(cmdProcessFilesRun);
-                pnlBackDate.MouseMove += new MouseEventHandler(cmdProcessFilesProgress);
+                pnlBackDate.MouseUp += new MouseEventHandler(cmdBackPanelDragEnd);
+                pnlBackDate.MouseMove += new MouseEventHandler(cmdBackPanelDrag);
             }
         }
-        private void cmdProcessFilesRun(object sender, MouseEventArgs e)
+        private void cmdBackPanelDragEnd(object sender, MouseEventArgs e)
         {
-            pnlBackDate.MouseMove -= new MouseEventHandler(cmdProcessFilesProgress);
-            pnlBackDate.MouseUp -= new MouseEventHandler(cmdProcessFilesRun);
+            pnlBackDate.MouseMove -= new MouseEventHandler(cmdBackPanelDrag);
+            pnlBackDate.MouseUp -= new MouseEventHandler(cmdBackPanelDragEnd);
         }
 
-        private void cmdProcessFilesProgress(object sender, MouseEventArgs e)
+        private void cmdBackPanelDrag(object sender, MouseEventArgs e)
         {
             pnlBackDate.Location = new Point(pnlBackDate.Location.X - (myPoint.X - e.X), pnlBackDate.Location.Y - (myPoint.Y - e.Y));
         }
-        private void cmdLogPanelOn(object sender, MouseEventArgs e)
+        private void cmdLogPanelDragStart(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
                 myPoint = e.Location;
-                pnlLogFile.MouseUp += new MouseEventHandler(cmdLogPanelRun);
-                pnlLogFile.MouseMove += new MouseEventHandler(cmdLogPanelProgress);
+                pnlLogFile.MouseUp += new MouseEventHandler(cmdLogPanelDragEnd);
+                pnlLogFile.MouseMove += new MouseEventHandler(cmdLogPanelDrag);
             }
         }
-        private void cmdLogPanelRun(object sender, MouseEventArgs e)
+        private void cmdLogPanelDragEnd(object sender, MouseEventArgs e)
         {
-            pnlLogFile.MouseMove -= new MouseEventHandler(cmdLogPanelProgress);
-            pnlLogFile.MouseUp -= new MouseEventHandler(cmdLogPanelRun);
+            pnlLogFile.MouseMove -= new MouseEventHandler(cmdLogPanelDrag);
+            pnlLogFile.MouseUp -= new MouseEventHandler(cmdLogPanelDragEnd);
         }
 
-        private void cmdLogPanelProgress(object sender, MouseEventArgs e)
+        private void cmdLogPanelDrag(object sender, MouseEventArgs e)
         {
             pnlLogFile.Location = new Point(pnlLogFile.Location.X - (myPoint.X - e.X), pnlLogFile.Location.Y - (myPoint.Y - e.Y));
         }
@@ -1099,7 +1099,7 @@ namespace NRAR.RestAPI.Server
             this.pnlBackDate.Size = new Size(281, 100);
             this.pnlBackDate.TabIndex = 18;
             this.pnlBackDate.Visible = false;
-            this.pnlBackDate.MouseDown += new MouseEventHandler(this.cmdProcessFilesStart);
+            this.pnlBackDate.MouseDown += new MouseEventHandler(this.cmdBackPanelDragStart);
             // 
             // lblBackDateTitle
             // 
@@ -1217,7 +1217,7 @@ namespace NRAR.RestAPI.Server
             this.pnlLogFile.Size = new Size(485, 100);
             this.pnlLogFile.TabIndex = 20;
             this.pnlLogFile.Visible = false;
-            this.pnlLogFile.MouseDown += new MouseEventHandler(this.cmdLogPanelOn);
+            this.pnlLogFile.MouseDown += new MouseEventHandler(this.cmdLogPanelDragStart);
             // 
             // txtLogFileName
             // 
