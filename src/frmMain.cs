@@ -136,7 +136,7 @@ namespace NRAR.RestAPI.Server
         {
             if (!e.Cancelled && e.Error == null)
             {
-                this.fileCopyNow();
+                this.ShowPendingLog();
             }
         }
 
@@ -372,7 +372,7 @@ namespace NRAR.RestAPI.Server
             thrProcessing.Start();
         }
 
-        public void CopyFile(string LogOut)
+        public void LogAndShow(string LogOut)
         {
             System.IO.TextWriter twLog = System.IO.File.AppendText(@"D:\\winscp\\CDP\\LOGS\\" + logfilename);
             twLog.WriteLine(LogOut + "," + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
@@ -389,7 +389,7 @@ namespace NRAR.RestAPI.Server
             }
         }
 
-        public void fileCopyNow()
+        public void ShowPendingLog()
         {
             if (!taskstr.Equals(string.Empty))
             {
@@ -690,7 +690,7 @@ namespace NRAR.RestAPI.Server
         {
             foreach (FileInfo file in new DirectoryInfo(@"D:/fabrikam/fabrikam/IN/" + folderDate + "/" + fName).GetFiles())
             {
-                CopyFile(string.Format("1,{0},{1},{2}", fName, file.Name, File.ReadAllLines(file.FullName).Length));
+                LogAndShow(string.Format("1,{0},{1},{2}", fName, file.Name, File.ReadAllLines(file.FullName).Length));
             }
         }
 
@@ -1513,7 +1513,7 @@ namespace NRAR.RestAPI.Server
                     frmMain.log(e.ToString());
                     response = new Response("Rejected", "000", "Rejected");
                 }
-                Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.CopyFile(string.Format("1,{0}", log))));
+                Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.LogAndShow(string.Format("1,{0}", log))));
                 return response;
             }
 
@@ -1540,19 +1540,19 @@ namespace NRAR.RestAPI.Server
                             log = "(Fail-VISA)" + log;
                         }
 
-                        Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.CopyFile(string.Format("1,{0}", log))));
+                        Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.LogAndShow(string.Format("1,{0}", log))));
                     }
                     else
                     {
                         response = new Response("20065", "201", "ACCESS DENIED BY KOVAL");
-                        Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.CopyFile(string.Format("1,{0}", log))));
+                        Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.LogAndShow(string.Format("1,{0}", log))));
                     }
                 }
                 catch (Exception e)
                 {
                     response = new Response("Rejected", "000", "Rejected");
                     frmMain.log(e.ToString() + "," + log);
-                    Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.CopyFile("1,(Catch)")));
+                    Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.LogAndShow("1,(Catch)")));
                 }
                 return response;
             }
@@ -1726,7 +1726,7 @@ namespace NRAR.RestAPI.Server
                     frmMain.log(e.ToString());
                     strResp = "20065";
                 }
-                Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.CopyFile(string.Format("1,{0}", myLog))));
+                Program.MainForm.Invoke((MethodInvoker)(() => Program.MainForm.LogAndShow(string.Format("1,{0}", myLog))));
                 return strResp;
             }
         }
