@@ -111,10 +111,9 @@ namespace NRAR.RestAPI.Server
         #endregion Variables
         #region Methods
 
-        public static string ConvertYourGivenDateFunction(string dateYourgived)
+        public static string ConvertYourGivenDateFunction(string date)
         {
-            var YourGivenDate = DateTime.ParseExact(dateYourgived, "dd-MMM-yyyy", CultureInfo.InvariantCulture).ToString("yyyyMMdd").ToUpper();
-            return YourGivenDate;
+            return DateTime.ParseExact(date, "dd-MMM-yyyy", CultureInfo.InvariantCulture).ToString("yyyyMMdd");
         }
 
         private static string SqlText(string value)
@@ -378,14 +377,13 @@ namespace NRAR.RestAPI.Server
             twLog.WriteLine(LogOut + "," + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"));
             twLog.Flush();
             twLog.Close();
-            string msg = LogOut;
             if (!myBackgroundWorker.IsBusy)
             {
-                myBackgroundWorker.RunWorkerAsync(msg);
+                myBackgroundWorker.RunWorkerAsync(LogOut);
             }
             else
             {
-                taskstr = msg;
+                taskstr = LogOut;
             }
         }
 
@@ -562,12 +560,12 @@ namespace NRAR.RestAPI.Server
         {
             pnlLogFile.Visible = true;
             pnlLogFile.Location = new Point(20, 136);
-            txtLogFileName.Text = myServiceUrl.ToString();
+            txtLogFileName.Text = myServiceUrl;
         }
 
         private void cmdLogFileChange(object sender, EventArgs e)
         {
-            if (txtLogFileName.Text.ToString().Contains(".txt"))
+            if (txtLogFileName.Text.Contains(".txt"))
             {
                 if (Convert.ToInt32(SqlExtension.StaticSelect("select count(*) from " + SqlName(txtLogFileName.Text) + " where ID=-1").Tables[0].Rows[0][0]) > 0)
                 {
@@ -768,19 +766,15 @@ namespace NRAR.RestAPI.Server
             postService.ContentLength = data.Length;
             postService.ContentType = "application/x-www-form-urlencoded";
 
-            long responseLength;
-
             using (var postStream = postService.GetRequestStream())
             {
                 postStream.Write(data, 0, data.Length);
             }
-            responseLength = 0;
             try
             {
                 using (var postResponse = (HttpWebResponse)postService.GetResponse())
 
                 {
-                    responseLength = postResponse.ContentLength;
                     StreamReader reader = new StreamReader(postResponse.GetResponseStream());
                     var response = reader.ReadToEnd();
                     
@@ -840,7 +834,7 @@ namespace NRAR.RestAPI.Server
                 try
                 {
                     OracleCommand delete = new OracleCommand("DELETE FROM NCSS_UINGEN_CALL_LOGS where request_date<trunc(sysdate)", SqlExtension.myConnection);
-                    int i = delete.ExecuteNonQuery();
+                    delete.ExecuteNonQuery();
                     delete.Dispose();
                 }
                 catch(Exception)
