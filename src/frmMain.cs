@@ -352,12 +352,12 @@ namespace NRAR.RestAPI.Server
             thrListening.Start();
 
             string Uri1 = "/Services/NRAR";
-            string psx = "5010";
+            string port = "5010";
         
-            this.myWSHDSS = new ServiceHost(typeof(DSS), new Uri[] { new Uri(string.Format("http://{0}:{1}/", brokerip, psx)) });
+            this.myWSHDSS = new ServiceHost(typeof(DSS), new Uri[] { new Uri(string.Format("http://{0}:{1}/", brokerip, port)) });
             this.myWSHDSS.AddServiceEndpoint(typeof(IDSS), new BasicHttpBinding(), string.Empty);
             this.myWSHDSS.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
-            this.myWSH = new WebServiceHost(typeof(NRAR), new Uri[] { new Uri(String.Format("http://{0}:5010{1}/", brokerip, Uri1)) });
+            this.myWSH = new WebServiceHost(typeof(NRAR), new Uri[] { new Uri(String.Format("http://{0}:{1}{2}/", brokerip, port, Uri1)) });
             this.myWSH.Open();
             this.myWSHDSS.Open();
 
@@ -671,11 +671,11 @@ namespace NRAR.RestAPI.Server
             try
             {
                 DirectoryInfo dir = new DirectoryInfo(@"D:/fabrikam/fabrikam/IN/" + folderDate + "/");
-                DirectoryInfo[] Files = dir.GetDirectories();
-                foreach (DirectoryInfo file in Files)
+                DirectoryInfo[] folders = dir.GetDirectories();
+                foreach (DirectoryInfo folder in folders)
                 {
-                    this.Invoke((MethodInvoker)(() => cmdReadFile(file.Name, folderDate)));
-                    this.copySingleFile(file.Name, folderDate);
+                    this.Invoke((MethodInvoker)(() => cmdReadFile(folder.Name, folderDate)));
+                    this.copySingleFile(folder.Name, folderDate);
                 }
             }
             catch (Exception e)
@@ -727,16 +727,16 @@ namespace NRAR.RestAPI.Server
         }
         private void btnSendRequest_Click(object sender, EventArgs e)
         {
-            string strPair = txtFullName.Text;
+            string fullName = txtFullName.Text;
             string openingdate = txtOpeningDate.Text;
             string cnic = txtCnic.Text;
             string strParam = "";
             string reserved = "";
             try
             {
-                var result = this.SendOpenAccountRequest(myServiceUrl, myPSX_ID, cnic, strPair, openingdate, strParam, reserved);
+                var result = this.SendOpenAccountRequest(myServiceUrl, myPSX_ID, cnic, fullName, openingdate, strParam, reserved);
                 System.IO.TextWriter twLog = System.IO.File.AppendText(@"D:\\winscp\\CDP\\LOGS\\" + logfilename);
-                twLog.WriteLine(string.Format("Request:{0},{1},{2},{3},{4},{5},{6}", strPair, openingdate, cnic, strParam, result.responseCode, result.response, result.errorDescription));
+                twLog.WriteLine(string.Format("Request:{0},{1},{2},{3},{4},{5},{6}", fullName, openingdate, cnic, strParam, result.responseCode, result.response, result.errorDescription));
                 twLog.Flush();
                 twLog.Close();
             }
@@ -756,7 +756,7 @@ namespace NRAR.RestAPI.Server
         }
         public Response SendOpenAccountRequest(string url, string agentCode, string cnic, string fullName, string fatherName, string dateOfBirth, string passportNo)
         {
-            Response weatherResponse;
+            Response accountResponse;
 
             string urlparameters = @"a_VISA_FIRM=" + WebUtility.UrlEncode(myBankShortCode) + "&a_VISA_BROKER=" + WebUtility.UrlEncode(myDFlag) + "&a_VISA_SELECT_BROKER=" + WebUtility.UrlEncode(agentCode) + "&a_VISA_CNIC=" + WebUtility.UrlEncode(cnic) + "&a_VISA_FULL_NAME=" + WebUtility.UrlEncode(fullName) + "&a_VISA_FATHER_NAME=" + WebUtility.UrlEncode(fatherName) + "&a_VISA_DATE_BIRTH=" + WebUtility.UrlEncode(dateOfBirth) + "&a_VISA_PASSPORT_NO=" + WebUtility.UrlEncode(passportNo) + "&i_type=BULKSUBMIT&status=200&requestfrom=PSX_DSAgent";
             var postService = (HttpWebRequest)WebRequest.Create(url);
@@ -778,7 +778,7 @@ namespace NRAR.RestAPI.Server
                     StreamReader reader = new StreamReader(postResponse.GetResponseStream());
                     var response = reader.ReadToEnd();
                     
-                    weatherResponse = JsonConvert.DeserializeObject<Response>(response);
+                    accountResponse = JsonConvert.DeserializeObject<Response>(response);
 
                 }
             }
@@ -789,12 +789,12 @@ namespace NRAR.RestAPI.Server
                 {
                     StreamReader sr = new StreamReader(stream, Encoding.GetEncoding("utf-8"));
                     String errorText = sr.ReadToEnd();
-                    weatherResponse = new Response("", "502", "error");
+                    accountResponse = new Response("", "502", "error");
                     frmMain.log(ex.ToString()); 
                 }
                 throw;
             }
-            return weatherResponse;
+            return accountResponse;
         }
 
         public void cmdResponse()
@@ -1452,8 +1452,8 @@ namespace NRAR.RestAPI.Server
                             if (Convert.ToInt32(dsCheckUinIfGenerated.Tables[0].Rows[0][0]) < 1)
                             {
                                 /********************** UIN LISTING DATABASE LOGS COUNT IS LESS THEN 1 **************************/
-                                DataSet dsCheckUinIfGenerated1 = SqlExtension.StaticSelect(string.Format("SELECT COUNT(*) FROM NCSS_UIN_LISTING WHERE STATUS IS NULL AND CNIC='{0}'", SqlText(data[index].cnicNicopPoc)));
-                                if (Convert.ToInt32(dsCheckUinIfGenerated1.Tables[0].Rows[0][0]) < 1)
+                                DataSet dsCheckUinIfListed = SqlExtension.StaticSelect(string.Format("SELECT COUNT(*) FROM NCSS_UIN_LISTING WHERE STATUS IS NULL AND CNIC='{0}'", SqlText(data[index].cnicNicopPoc)));
+                                if (Convert.ToInt32(dsCheckUinIfListed.Tables[0].Rows[0][0]) < 1)
                                 {
                                     string settlement_agent = string.Empty;
                                     if (data[index].selectedBroker.Equals("HBLME"))
@@ -1600,8 +1600,8 @@ namespace NRAR.RestAPI.Server
                                                             {
                                                                 if ((Quantity > 0 && Trade.ToUpper().Equals("BUY")) || (Cash > 0 && Trade.ToUpper().Equals("SELL")))
                                                                 {
-                                                                    DataSet dsCheckTransactionIsVailid = SqlExtension.StaticSelect(string.Format("SELECT ID FROM DSS_EARMARKING_REQUEST WHERE TRN_YEAR='{0}' AND TRN_ID='{1}'", TrnYear, TrnId));
-                                                                    if (dsCheckTransactionIsVailid.Tables[0].Rows.Count == 0)
+                                                                    DataSet dsCheckTransactionIsValid = SqlExtension.StaticSelect(string.Format("SELECT ID FROM DSS_EARMARKING_REQUEST WHERE TRN_YEAR='{0}' AND TRN_ID='{1}'", TrnYear, TrnId));
+                                                                    if (dsCheckTransactionIsValid.Tables[0].Rows.Count == 0)
                                                                     {
                                                                         DateTime output;
                                                                         if (DateTime.TryParse(TradeDate, out output))
